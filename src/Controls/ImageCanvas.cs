@@ -1,13 +1,11 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.Windows.Media.Animation;
 using System.IO;
-using System.Windows.Threading;
 using System.Collections.Generic;
 using SilverlightProject1.FlickrService;
 using SilverlightProject1.Controls;

@@ -1,13 +1,10 @@
 using System;
 using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Graphics;
-using System.Windows.Ink;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Media;
 using System.IO;
-using System.Windows.Threading;
 using SilverlightProject1.Controls;
 using SilverlightProject1.FlickrService;
 using System.Runtime.Serialization.Json;

@@ -30,10 +30,9 @@ namespace SilverlightProject1.Controls
             set
             {
                 _Photos = value;
-                // GetUpperBound(0) is the last index, so the strip is rebuilt only for two or more
-                // photos; one photo or an empty array keeps the old children, and a null array
-                // throws.
-                if (_Photos.GetUpperBound(0) > 0)
+                // GetUpperBound(0) is the last index, so the strip is rebuilt for one photo or
+                // more; an empty array keeps the old children, and a null array throws.
+                if (_Photos.GetUpperBound(0) >= 0)
                 {
                     Children.Clear();
                     // Thumbnails start 30 px from the left edge and are spaced 30 px apart, so

@@ -200,10 +200,9 @@ namespace SilverlightProject1 {
             this.Children.Add(this.btnRight);
         }
         private void _scrollTimer_Tick(object sender, System.EventArgs e) {
-            // The paging buttons stay disabled until exactly NUM_OF_PHOTOS_FROM_FLICKR (24) loads
-            // have been counted in the static counter. A page that yields fewer loads never passes
-            // this check, so the buttons stay off and the timer keeps ticking.
-            if ((Page.NumberOfRequestedImagesLoaded == SilverlightProject1.Controls.Constants.NUM_OF_PHOTOS_FROM_FLICKR)) {
+            // The paging buttons stay disabled until every thumbnail this page requested has been
+            // counted in the static counter; until then the timer keeps ticking.
+            if ((Page.NumberOfRequestedImagesLoaded == this.photos.Length)) {
                 // Left is enabled only past page 1, so pageIndex never drops below 1 through the
                 // buttons.
                 if ((this.pageIndex > 1)) {

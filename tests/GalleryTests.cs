@@ -25,18 +25,18 @@ public class GalleryTests
 
     private static void WaitForTick() => Thread.Sleep(4000);
 
-    private static void Press(UIElement element, string input = "MouseLeftButtonDown", double x = 0, double y = 0) => PluginHost.Input(element, input, x, y);
+    private static void Send(UIElement element, string input, double x = 0, double y = 0) => PluginHost.Input(element, input, x, y);
 
     private static void Click(UIElement element)
     {
-        Press(element);
-        Press(element, "MouseLeftButtonUp");
+        Send(element, "MouseLeftButtonDown");
+        Send(element, "MouseLeftButtonUp");
     }
 
     // Clicks thumbnail `index` of the strip and returns the photo it drops on the board.
     private static Photo Open(Page page, int index)
     {
-        Press((Image)Find<ScrollCanvas>(page).Children[index].FindName("image"), "MouseLeftButtonUp");
+        Send((Image)Find<ScrollCanvas>(page).Children[index].FindName("image"), "MouseLeftButtonUp");
         return Find<ImageCanvas>(page).Children.OfType<Photo>().Last();
     }
 
@@ -82,16 +82,16 @@ public class GalleryTests
     public void DraggingTheStripMovesItLeftButNeverRightOfItsStartNorPastHalfItsWidth()
     {
         var strip = Find<ScrollCanvas>(Load());
-        Press(strip, "MouseLeftButtonDown", 500, 100);
+        Send(strip, "MouseLeftButtonDown", 500, 100);
         foreach (var x in new[] { 500, 400, 300 })
-            Press(strip, "MouseMove", x, 100);
+            Send(strip, "MouseMove", x, 100);
         Assert.Equal(-200, strip.Left);
-        Press(strip, "MouseMove", 900, 100);
+        Send(strip, "MouseMove", 900, 100);
         Assert.Equal(-200, strip.Left);
-        Press(strip, "MouseMove", -5000, 100);
+        Send(strip, "MouseMove", -5000, 100);
         Assert.Equal(-200, strip.Left);
-        Press(strip, "MouseLeftButtonUp");
-        Press(strip, "MouseMove", 100, 100);
+        Send(strip, "MouseLeftButtonUp");
+        Send(strip, "MouseMove", 100, 100);
         Assert.Equal(-200, strip.Left);
     }
 
@@ -101,9 +101,9 @@ public class GalleryTests
         var thumbnail = (SmallPhoto)Find<ScrollCanvas>(Load()).Children[0];
         var image = (Image)thumbnail.FindName("image");
         var scale = (ScaleTransform)thumbnail.FindName("scaleTransform");
-        Press(image, "MouseEnter");
+        Send(image, "MouseEnter");
         Assert.Equal((1.5, 1.5, 1.0, 1.0), (scale.ScaleX, scale.ScaleY, image.Opacity, thumbnail.Content.Opacity));
-        Press(image, "MouseLeave");
+        Send(image, "MouseLeave");
         Assert.Equal((1.0, 1.0, 0.3, 0.5), (scale.ScaleX, scale.ScaleY, image.Opacity, thumbnail.Content.Opacity));
     }
 
@@ -133,24 +133,24 @@ public class GalleryTests
         Open(page, 1);
         var translate = Part<TranslateTransform>(photo, "translateTransform");
         var (x, y) = (translate.X, translate.Y);
-        Press(Part<Canvas>(photo, "translateControls"), "MouseLeftButtonDown", 100, 100);
+        Send(Part<Canvas>(photo, "translateControls"), "MouseLeftButtonDown", 100, 100);
         Assert.Same(photo, board.Children.Last());
-        Press(board, "MouseMove", 110, 95);
+        Send(board, "MouseMove", 110, 95);
         Assert.Equal((x + 10, y - 5), (translate.X, translate.Y));
-        Press(board, "MouseLeftButtonUp");
-        Press(board, "MouseMove", 300, 300);
+        Send(board, "MouseLeftButtonUp");
+        Send(board, "MouseMove", 300, 300);
         Assert.Equal((x + 10, y - 5), (translate.X, translate.Y));
 
         var rotate = Part<RotateTransform>(photo, "rotateTransform");
         var scale = Part<ScaleTransform>(photo, "scaleTransform");
         var (centerX, centerY, angle) = (translate.X + 135, translate.Y + 150, rotate.Angle);
-        Press(Part<Canvas>(photo, "rotateScaleControls"), "MouseLeftButtonDown", centerX + 100, centerY);
-        Press(board, "MouseMove", centerX, centerY + 100);
+        Send(Part<Canvas>(photo, "rotateScaleControls"), "MouseLeftButtonDown", centerX + 100, centerY);
+        Send(board, "MouseMove", centerX, centerY + 100);
         Assert.Equal((angle + 90, 1), (Math.Round(rotate.Angle, 6), Math.Round(scale.ScaleX, 6)));
-        Press(board, "MouseMove", centerX, centerY + 200);
+        Send(board, "MouseMove", centerX, centerY + 200);
         Assert.Equal((2.0, 2.0), (scale.ScaleX, scale.ScaleY));
-        Press(board, "MouseLeave");
-        Press(board, "MouseMove", centerX, centerY + 400);
+        Send(board, "MouseLeave");
+        Send(board, "MouseMove", centerX, centerY + 400);
         Assert.Equal(2.0, scale.ScaleX);
     }
 
@@ -160,17 +160,17 @@ public class GalleryTests
         var page = Load();
         var (dragged, other) = (Open(page, 0), Open(page, 1));
         var (draggedControls, otherControls) = (Part<Canvas>(dragged, "allControls"), Part<Canvas>(other, "allControls"));
-        Press(draggedControls, "MouseEnter");
+        Send(draggedControls, "MouseEnter");
         Assert.Equal(0.4, draggedControls.Opacity);
-        Press(draggedControls, "MouseLeave");
+        Send(draggedControls, "MouseLeave");
         Assert.Equal(0, draggedControls.Opacity);
 
-        Press(draggedControls, "MouseEnter");
-        Press(Part<Canvas>(dragged, "translateControls"));
-        Press(draggedControls, "MouseLeave");
-        Press(otherControls, "MouseEnter");
+        Send(draggedControls, "MouseEnter");
+        Send(Part<Canvas>(dragged, "translateControls"), "MouseLeftButtonDown");
+        Send(draggedControls, "MouseLeave");
+        Send(otherControls, "MouseEnter");
         Assert.Equal((0.4, 0.0), (draggedControls.Opacity, otherControls.Opacity));
-        Press(Find<ImageCanvas>(page), "MouseLeftButtonUp");
+        Send(Find<ImageCanvas>(page), "MouseLeftButtonUp");
         Assert.Equal((0.0, 0.4), (draggedControls.Opacity, otherControls.Opacity));
     }
 
@@ -181,15 +181,15 @@ public class GalleryTests
         var board = Find<ImageCanvas>(page);
         var artwork = Find<ArtyCanvas>(board);
         var photos = new[] { Open(page, 0), Open(page, 1) };
-        Press(Part<Image>(photos[0], "imgClose"), "MouseLeftButtonUp");
+        Send(Part<Image>(photos[0], "imgClose"), "MouseLeftButtonUp");
         Assert.Equal((2, 0.3), (board.Children.Count, artwork.Opacity));
-        Press(Part<Image>(photos[1], "imgClose"), "MouseLeftButtonUp");
+        Send(Part<Image>(photos[1], "imgClose"), "MouseLeftButtonUp");
         Assert.Equal((1, 1.0), (board.Children.Count, artwork.Opacity));
 
         ImageCanvas.RemoveArtWorkOnPhotoAdd = true;
         var photo = Open(page, 2);
         Assert.Equal(new UIElement[] { photo }, board.Children);
-        Press(Part<Image>(photo, "imgClose"), "MouseLeftButtonUp");
+        Send(Part<Image>(photo, "imgClose"), "MouseLeftButtonUp");
         Assert.Equal(1.0, Assert.IsType<ArtyCanvas>(Assert.Single(board.Children)).Opacity);
         Assert.NotSame(artwork, board.Children[0]);
     }
@@ -212,11 +212,11 @@ public class GalleryTests
         var background = (Rectangle)button.FindName("background");
         var text = (TextBlock)button.FindName("text");
         Assert.Equal((50 - text.ActualWidth / 2, 30 - text.ActualHeight / 2), ((double)text.GetValue(Canvas.LeftProperty), (double)text.GetValue(Canvas.TopProperty)));
-        Press(button, "MouseEnter");
+        Send(button, "MouseEnter");
         Assert.Equal(1, highlight.Opacity);
-        Press(button, "MouseLeave");
+        Send(button, "MouseLeave");
         Assert.Equal(0, highlight.Opacity);
-        Press(background, "MouseLeftButtonUp");
+        Send(background, "MouseLeftButtonUp");
         Assert.Equal(0, clicks);
         Click(background);
         Assert.Equal(1, clicks);
@@ -224,7 +224,7 @@ public class GalleryTests
         var enabledFill = background.Fill;
         button.IsEnabled = false;
         Assert.Equal(Colors.LightGray, ((SolidColorBrush)background.Fill).Color);
-        Press(button, "MouseEnter");
+        Send(button, "MouseEnter");
         Click(background);
         Assert.Equal((0.0, 1), (highlight.Opacity, clicks));
         button.IsEnabled = true;

@@ -86,7 +86,10 @@ namespace SilverlightHost
                 if (attribute.Name.Namespace == X)
                 {
                     if (name == "Name")
-                        scope[target.Name = attribute.Value] = target;
+                    {
+                        target.Name = attribute.Value;
+                        scope[target.Name] = target;
+                    }
                 }
                 else if (name.Contains('.'))
                     Set(target, Property(Types[name.Split('.')[0]], name.Split('.')[1]), attribute.Value);

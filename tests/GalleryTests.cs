@@ -197,17 +197,22 @@ public class GalleryTests
     [Fact]
     public void ResizingTheBrowserAreaResizesTheBoardBelowTheStrip()
     {
-        var board = Find<ImageCanvas>(Load());
+        var page = Load();
+        var board = Find<ImageCanvas>(page);
         PluginHost.Resize(1200, 900);
         Assert.Equal((1200.0, 764.0), (board.Width, board.Height));
+        PluginHost.Resize(200, 200);
+        var translate = Part<TranslateTransform>(Open(page, 0), "translateTransform");
+        Assert.Equal((0.0, 0.0), (translate.X, translate.Y));
     }
 
     [Fact]
     public void GrayButtonHighlightsClicksOnPressAndReleaseAndIgnoresInputWhenDisabled()
     {
         var button = new GrayButton { Width = 100, Height = 60, Text = "<" };
-        var clicks = 0;
+        var (clicks, releases) = (0, 0);
         button.Click += (sender, e) => clicks++;
+        button.MouseUp += (sender, e) => releases++;
         var highlight = (Rectangle)button.FindName("highlight");
         var background = (Rectangle)button.FindName("background");
         var text = (TextBlock)button.FindName("text");
@@ -217,16 +222,16 @@ public class GalleryTests
         Send(button, "MouseLeave");
         Assert.Equal(0, highlight.Opacity);
         Send(background, "MouseLeftButtonUp");
-        Assert.Equal(0, clicks);
+        Assert.Equal((0, 1), (clicks, releases));
         Click(background);
-        Assert.Equal(1, clicks);
+        Assert.Equal((1, 2), (clicks, releases));
 
         var enabledFill = background.Fill;
         button.IsEnabled = false;
         Assert.Equal(Colors.LightGray, ((SolidColorBrush)background.Fill).Color);
         Send(button, "MouseEnter");
         Click(background);
-        Assert.Equal((0.0, 1), (highlight.Opacity, clicks));
+        Assert.Equal((0.0, 1, 2), (highlight.Opacity, clicks, releases));
         button.IsEnabled = true;
         Assert.Same(enabledFill, background.Fill);
     }

@@ -144,6 +144,7 @@ namespace SilverlightProject1.Controls
             Stream s = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.GrayButton.xaml");
             StreamReader sr = new StreamReader(s);
             String txt = sr.ReadToEnd();
+            sr.Close();
             _root = this.InitializeFromXaml(txt);
             _animate = (Storyboard)_root.FindName("animate");
             _text = (TextBlock)_root.FindName("text");
@@ -173,6 +174,8 @@ namespace SilverlightProject1.Controls
         {
             if (_IsEnabled)
             {
+                if (MouseUp != null)
+                    MouseUp(this, new EventArgs());
                 // A release without a press that began on the button, such as one dragged in from
                 // outside, does not raise Click.
                 if (_mouseDown)
@@ -196,11 +199,11 @@ namespace SilverlightProject1.Controls
 
         private void OnMouseLeave(object sender, EventArgs e)
         {
-            if (_IsEnabled)
-            {
-                // Stopping the storyboard returns the hover animation to its starting values.
-                _animate.Stop();
-            }
+            // A press that leaves the button no longer counts towards Click. Stopping the storyboard
+            // returns the hover animation to its starting values, also for a button disabled while
+            // hovered.
+            _mouseDown = false;
+            _animate.Stop();
         }
 
         private void OnMouseEnter(object sender, MouseEventArgs e)

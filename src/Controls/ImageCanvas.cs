@@ -221,6 +221,7 @@ namespace SilverlightProject1.Controls
             Stream s = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.Photo.xaml");
             StreamReader sr = new StreamReader(s);
             String txt = sr.ReadToEnd();
+            sr.Close();
             _root = this.InitializeFromXaml(txt);
             _parent = parent;
             _file = file;
@@ -251,8 +252,8 @@ namespace SilverlightProject1.Controls
             translateControls.MouseLeftButtonDown += new MouseEventHandler(TranslateControls_MouseLeftButtonDown);
             rotateScaleControls.MouseLeftButtonDown += new MouseEventHandler(RotateScaleControls_MouseLeftButtonDown);
             
-            //initial
-            Translate(_random.Next((int)(BrowserHost.ActualWidth - _root.Width)), _random.Next((int)(BrowserHost.ActualHeight - Constants.TOP_CANVAS_TOP_POS - _root.Height)));
+            //initial; a board smaller than the photo places it at 0
+            Translate(_random.Next(Math.Max(0, (int)(BrowserHost.ActualWidth - _root.Width))), _random.Next(Math.Max(0, (int)(BrowserHost.ActualHeight - Constants.TOP_CANVAS_TOP_POS - _root.Height))));
             Rotate(_random.Next(-30, 30));
             
             parent.Children.Add(this);

@@ -249,6 +249,7 @@ namespace SilverlightProject1.Controls
             Stream s = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.SmallPhoto.xaml");
             StreamReader sr = new StreamReader(s);
             String txt = sr.ReadToEnd();
+            sr.Close();
             _root = this.InitializeFromXaml(txt);
             _parent = parent;
             // Kept hidden until Downloader_Completed so no empty frame shows in the strip.

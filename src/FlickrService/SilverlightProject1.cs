@@ -262,6 +262,7 @@ namespace SilverlightProject1.Controls {
             // the stream is null and construction fails.
             System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.ArtyCanvas.xaml");
             this._actualControl = this.InitializeFromXaml(new System.IO.StreamReader(stream).ReadToEnd());
+            stream.Close();
             int count = ((System.Windows.Controls.Canvas)(this._actualControl)).Children.Count;
             // These are fixed positions and diameters for the decorative rings. The flag picks
             // which storyboard each ring starts with, so neighbouring rings pulse out of step.
@@ -341,6 +342,7 @@ namespace SilverlightProject1.Controls {
         public Ring(bool PulseFromBeginning) {
             System.IO.Stream dg = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.Ring.xaml");
             this._root = this.InitializeFromXaml(((System.IO.TextReader)(new System.IO.StreamReader(dg))).ReadToEnd());
+            dg.Close();
             this._PulseFromBeginning = PulseFromBeginning;
             // A transparent background lets the content behind the ring show through its empty
             // area.

@@ -120,7 +120,7 @@ namespace SilverlightProject1 {
         private SilverlightProject1.Controls.ImageCanvas imgCanvas;
         private SilverlightProject1.Controls.ScrollCanvas scrollCanv;
         private SilverlightProject1.FlickrService.PhotoInfo[] photos;
-        private SilverlightProject1.FlickrService.WebService websservice;
+        private SilverlightProject1.FlickrService.WebService webService;
         private System.Windows.Browser.HtmlTimer _scrollTimer;
         private int pageIndex = 1;
         private bool _AllowTimer = true;
@@ -139,10 +139,10 @@ namespace SilverlightProject1 {
             this._scrollTimer.Interval = 3000;
             this._scrollTimer.Tick += new System.EventHandler(this._scrollTimer_Tick);
             this._scrollTimer.Enabled = true;
-            this.websservice = new SilverlightProject1.FlickrService.WebService();
+            this.webService = new SilverlightProject1.FlickrService.WebService();
             // The first page is fetched synchronously before the controls exist, and
             // CreateControls then hands this array to the scroll strip.
-            this.photos = this.websservice.GetFlickr(this.pageIndex, SilverlightProject1.Controls.Constants.NUM_OF_PHOTOS_FROM_FLICKR);
+            this.photos = this.webService.GetFlickr(this.pageIndex, SilverlightProject1.Controls.Constants.NUM_OF_PHOTOS_FROM_FLICKR);
             this.CreateControls();
             // The footer element belongs to the host page. If it is absent, or DOM access fails,
             // the exception is swallowed and the gallery still runs.
@@ -226,7 +226,7 @@ namespace SilverlightProject1 {
         private void btnLeft_Click(object sender, System.EventArgs e) {
             this.pageIndex--;
             this.scrollCanv.Children.Clear();
-            this.photos = this.websservice.GetFlickr(this.pageIndex, SilverlightProject1.Controls.Constants.NUM_OF_PHOTOS_FROM_FLICKR);
+            this.photos = this.webService.GetFlickr(this.pageIndex, SilverlightProject1.Controls.Constants.NUM_OF_PHOTOS_FROM_FLICKR);
             this.scrollCanv.Photos = this.photos;
             this._scrollTimer.Enabled = true;
             this._scrollTimer.Start();
@@ -240,7 +240,7 @@ namespace SilverlightProject1 {
         private void btnRight_Click(object sender, System.EventArgs e) {
             this.pageIndex++;
             this.scrollCanv.Children.Clear();
-            this.photos = this.websservice.GetFlickr(this.pageIndex, SilverlightProject1.Controls.Constants.NUM_OF_PHOTOS_FROM_FLICKR);
+            this.photos = this.webService.GetFlickr(this.pageIndex, SilverlightProject1.Controls.Constants.NUM_OF_PHOTOS_FROM_FLICKR);
             this.scrollCanv.Photos = this.photos;
             this._scrollTimer.Enabled = true;
             this._scrollTimer.Start();

@@ -75,7 +75,7 @@ namespace SilverlightProject1.Controls
                 this.Children.Remove(_ac);
             // The Photo constructor adds itself to this canvas, so the return value needs no
             // further handling.
-            Photo photo = new Photo(this, file);
+            new Photo(this, file);
             _ac.Opacity = 0.3;
         }
         #endregion
@@ -277,8 +277,7 @@ namespace SilverlightProject1.Controls
                 {
                     try
                     {
-                        string url = value;
-                        string imageUrl = "http://localhost:49505/WebSite1/DisplayImage.ashx?URL=" + url + "&Width=250";
+                        string imageUrl = "http://localhost:49505/WebSite1/DisplayImage.ashx?URL=" + value + "&Width=250";
                         Uri uri = new Uri(imageUrl, UriKind.Absolute);
                         _Downloader.Open("GET", uri);
                         _Downloader.Send();

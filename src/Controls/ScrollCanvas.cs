@@ -92,8 +92,8 @@ namespace SilverlightProject1.Controls
         public ScrollCanvas()
         {
             this.SetValue(BackgroundProperty, Colors.LightGray);
-            this.SetValue(WidthProperty, Convert.ToInt32(Constants.SCROLL_CANVAS_WIDTH));
-            this.SetValue(HeightProperty, Convert.ToInt32(Constants.SCROLL_CANVAS_HEIGHT));
+            this.SetValue(WidthProperty, Constants.SCROLL_CANVAS_WIDTH);
+            this.SetValue(HeightProperty, Constants.SCROLL_CANVAS_HEIGHT);
             this.MouseMove += new MouseEventHandler(ScrollCanvas_MouseMove);
             this.MouseLeftButtonDown += new MouseEventHandler(ScrollCanvas_MouseLeftButtonDown);
             this.MouseLeftButtonUp += new MouseEventHandler(ScrollCanvas_MouseLeftButtonUp);
@@ -227,11 +227,10 @@ namespace SilverlightProject1.Controls
                 {
                     try
                     {
-                        string url = value;
                         // The image is fetched through a local handler that receives the service
                         // URL and a width of 250 instead of being requested from the photo host
                         // directly.
-                        string imageUrl = "http://localhost:49505/WebSite1/DisplayImage.ashx?URL=" + url + "&Width=250";
+                        string imageUrl = "http://localhost:49505/WebSite1/DisplayImage.ashx?URL=" + value + "&Width=250";
                         Uri uri = new Uri(imageUrl, UriKind.Absolute);
                         _Downloader.Open("GET", uri);
                         _Downloader.Send();

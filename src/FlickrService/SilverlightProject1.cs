@@ -263,7 +263,6 @@ namespace SilverlightProject1.Controls {
             System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.ArtyCanvas.xaml");
             this._actualControl = this.InitializeFromXaml(new System.IO.StreamReader(stream).ReadToEnd());
             stream.Close();
-            int count = ((System.Windows.Controls.Canvas)(this._actualControl)).Children.Count;
             // These are fixed positions and diameters for the decorative rings. The flag picks
             // which storyboard each ring starts with, so neighbouring rings pulse out of step.
             this.AddRing(180, 120, 80, true);
@@ -340,18 +339,18 @@ namespace SilverlightProject1.Controls {
         /// casts yield null and the size setters fail.
         /// </summary>
         public Ring(bool PulseFromBeginning) {
-            System.IO.Stream dg = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.Ring.xaml");
-            this._root = this.InitializeFromXaml(((System.IO.TextReader)(new System.IO.StreamReader(dg))).ReadToEnd());
-            dg.Close();
+            System.IO.Stream stream = this.GetType().Assembly.GetManifestResourceStream("SilverlightProject1.Controls.Ring.xaml");
+            this._root = this.InitializeFromXaml(new System.IO.StreamReader(stream).ReadToEnd());
+            stream.Close();
             this._PulseFromBeginning = PulseFromBeginning;
             // A transparent background lets the content behind the ring show through its empty
             // area.
             this._root.SetValue(System.Windows.Controls.Panel.BackgroundProperty, System.Windows.Media.Colors.Transparent);
-            this._pulseRingsFromBeginning = ((System.Windows.Media.Animation.Storyboard)(((System.Windows.DependencyObject)(this._root)).FindName("pulseRingsFromBeginning")));
-            this._pulseRingsFromEnd = ((System.Windows.Media.Animation.Storyboard)(((System.Windows.DependencyObject)(this._root)).FindName("pulseRingsFromEnd")));
-            this._elipseSmall = ((System.Windows.Shapes.Ellipse)(((System.Windows.DependencyObject)(this._root)).FindName("elipseSmall")));
-            this._elipseMedium = ((System.Windows.Shapes.Ellipse)(((System.Windows.DependencyObject)(this._root)).FindName("elipseMedium")));
-            this._elipseBig = ((System.Windows.Shapes.Ellipse)(((System.Windows.DependencyObject)(this._root)).FindName("elipseBig")));
+            this._pulseRingsFromBeginning = ((System.Windows.Media.Animation.Storyboard)(this._root.FindName("pulseRingsFromBeginning")));
+            this._pulseRingsFromEnd = ((System.Windows.Media.Animation.Storyboard)(this._root.FindName("pulseRingsFromEnd")));
+            this._elipseSmall = ((System.Windows.Shapes.Ellipse)(this._root.FindName("elipseSmall")));
+            this._elipseMedium = ((System.Windows.Shapes.Ellipse)(this._root.FindName("elipseMedium")));
+            this._elipseBig = ((System.Windows.Shapes.Ellipse)(this._root.FindName("elipseBig")));
             // The pulse storyboard starts on Loaded rather than in the constructor, so the
             // animation begins once the element is in the tree.
             this._root.Loaded += new System.EventHandler(this._root_Loaded);
